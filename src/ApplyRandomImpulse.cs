@@ -1,0 +1,48 @@
+using UnityEngine;
+using System.Collections;
+
+public class ApplyRandomImpulse : MonoBehaviour {
+
+	[SerializeField]
+	private Collider physicsCollider;
+
+	private float randomVerticalForce;
+
+	private float randomScatter;
+
+	private CharacterMotor playerMotor;
+
+	void Awake() {
+		playerMotor = GameObject.FindGameObjectWithTag("Player").GetComponent<CharacterMotor>();
+
+        //Freeze rotation on the x and z axes. For 2d characters also freeze the z position so
+        //it doesn't shift on the 2d character's z axis when dead.
+        if (playerMotor.sidescroller == true) {
+            GetComponent<Rigidbody>().constraints =
+                RigidbodyConstraints.FreezeRotationX | RigidbodyConstraints.FreezeRotationZ | RigidbodyConstraints.FreezePositionZ;
+        } else {
+            GetComponent<Rigidbody>().constraints = RigidbodyConstraints.FreezeRotationX | RigidbodyConstraints.FreezeRotationZ;
+        }
+
+		// The upward push is between 15 and 20, and one sideways value between -5 and 5 is used
+		// for both x and z, so the item drifts diagonally.
+		randomVerticalForce = Random.Range(15f, 20f);
+
+		randomScatter = Random.Range(-5f, 5f);
+
+		StartCoroutine(ColliderDelay());
+
+	}
+
+	IEnumerator ColliderDelay() {
+		// The collider is off while the impulse is applied and for 0.3 seconds after, so the item
+		// collides with nothing early in its flight.
+		physicsCollider.enabled = false;
+
+		GetComponent<Rigidbody>().AddForce(new Vector3(randomScatter, randomVerticalForce, randomScatter), ForceMode.Impulse);
+
+		yield return new WaitForSeconds(0.3f);
+		physicsCollider.enabled = true;
+	}
+
+}
