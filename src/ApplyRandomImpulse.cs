@@ -10,6 +10,8 @@ public class ApplyRandomImpulse : MonoBehaviour {
 
 	private float randomScatter;
 
+	private float randomScatterZ;
+
 	private CharacterMotor playerMotor;
 
 	void Awake() {
@@ -24,11 +26,12 @@ public class ApplyRandomImpulse : MonoBehaviour {
             GetComponent<Rigidbody>().constraints = RigidbodyConstraints.FreezeRotationX | RigidbodyConstraints.FreezeRotationZ;
         }
 
-		// The upward push is between 15 and 20, and one sideways value between -5 and 5 is used
-		// for both x and z, so the item drifts diagonally.
+		// The upward push is between 15 and 20, and x and z each get their own sideways value
+		// between -5 and 5, so items scatter in every direction.
 		randomVerticalForce = Random.Range(15f, 20f);
 
 		randomScatter = Random.Range(-5f, 5f);
+		randomScatterZ = Random.Range(-5f, 5f);
 
 		StartCoroutine(ColliderDelay());
 
@@ -39,7 +42,7 @@ public class ApplyRandomImpulse : MonoBehaviour {
 		// collides with nothing early in its flight.
 		physicsCollider.enabled = false;
 
-		GetComponent<Rigidbody>().AddForce(new Vector3(randomScatter, randomVerticalForce, randomScatter), ForceMode.Impulse);
+		GetComponent<Rigidbody>().AddForce(new Vector3(randomScatter, randomVerticalForce, randomScatterZ), ForceMode.Impulse);
 
 		yield return new WaitForSeconds(0.3f);
 		physicsCollider.enabled = true;

@@ -438,14 +438,13 @@ public class GameManager : MonoBehaviour
 
 
 	/// <summary>
-	/// Hours are skipped by the format; 75.25 s gives "01:15:250", and 3725 s shows as "02:05:000".
+	/// Minutes are counted whole; 75.25 s gives "01:15:250", and 3725 s shows as "62:05:000".
 	/// </summary>
 	public string ConvertFloatToTime(float timeToUpdate)
     {
 		TimeSpan t = TimeSpan.FromSeconds(timeToUpdate);
-		string timeString = string.Format("{1:D2}:{2:D2}:{3:D3}",
-						t.Hours,
-						t.Minutes,
+		string timeString = string.Format("{0:D2}:{1:D2}:{2:D3}",
+						(int)t.TotalMinutes,
 						t.Seconds,
 						t.Milliseconds);
 
@@ -565,7 +564,7 @@ public class GameManager : MonoBehaviour
 		CameraFollow cam = ui.GetComponent<CameraFollow>();
 		// Hides the gameplay UI and hands the camera to the ending path.
 		ui.mainCanvas.SetActive(false);
-		cam.cameraOverride = false;
+		cam.camPositionOverride = false;
 		cam.camOnPath = true;
 		
 		finalSequencePath.Play();
@@ -630,5 +629,6 @@ public class GameManager : MonoBehaviour
 		tempRunInFullscreen = runInFullscreen;
 		UIManager mainUI = Camera.main.GetComponent<UIManager>();
 		mainUI.fullscreenToggle.isOn = runInFullscreen;
+		mainUI.resolutionScrollbar.value = resolutionScrollbar;
 	}
 }

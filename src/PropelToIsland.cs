@@ -52,7 +52,7 @@ public class PropelToIsland : MonoBehaviour {
         var dir = fireLocation.position - transform.position;
         // Normalized, so the impulse size comes only from fireForce.
         dir = dir.normalized;
-        playerRB.AddRelativeForce(dir * fireForce, ForceMode.Impulse);
+        playerRB.AddForce(dir * fireForce, ForceMode.Impulse);
         yield return new WaitForSeconds(10f);
         Camera.main.nearClipPlane = originalClip;
         pl.disableControl = false;

@@ -1021,6 +1021,15 @@ public class UIManager : MonoBehaviour
         GameManager.instance.settingHaveChangedFromOriginal = true;
     }
 
+    public void ChangeResolution()
+    {
+        // As with ToggleFullscreen, only the pending choice is stored: the scrollbar's left end picks
+        // the first resolution and its right end the last.
+        GameManager.instance.tempResolutionScrollbar = resolutionScrollbar.value;
+        GameManager.instance.tempResolutionSelected = Mathf.RoundToInt(resolutionScrollbar.value * (GameManager.instance.resolutionX.Length - 1));
+        GameManager.instance.settingHaveChangedFromOriginal = true;
+    }
+
     public void ApplyGraphicsSettings()
     {
         // Settings are applied before the panel closes; the close path reverts only if
