@@ -112,6 +112,7 @@ namespace UnityEngine
     public static class Physics
     {
         public static Vector3 gravity = new Vector3(0, -9.81f, 0);
+        const float friction = 6f;
         static HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>(), triggering = new HashSet<(Collider, Collider)>();
 
         internal static void Reset() { touching.Clear(); triggering.Clear(); }
@@ -147,6 +148,12 @@ namespace UnityEngine
                         if (push.x != 0 && push.x * rb.velocity.x < 0) rb.velocity.x = 0;
                         if (push.y != 0 && push.y * rb.velocity.y < 0) rb.velocity.y = 0;
                         if (push.z != 0 && push.z * rb.velocity.z < 0) rb.velocity.z = 0;
+                        if (push.y > 0) // friction on what it rests on
+                        {
+                            Vector3 flat = new Vector3(rb.velocity.x, 0, rb.velocity.z);
+                            flat = Vector3.MoveTowards(flat, Vector3.zero, friction * dt);
+                            rb.velocity = new Vector3(flat.x, rb.velocity.y, flat.z);
+                        }
                         var pair = (own, other);
                         nowTouching.Add(pair);
                         if (!touching.Contains(pair))

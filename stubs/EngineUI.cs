@@ -65,6 +65,7 @@ namespace UnityEngine.UI
     {
         public class ScrollEvent : UnityEvent<float> { }
         public ScrollEvent onValueChanged = new ScrollEvent();
+        public int numberOfSteps;
         float v;
         public float value
         {
@@ -96,24 +97,36 @@ namespace UnityEngine.EventSystems
         public override void Process()
         {
             EventSystem es = GetComponent<EventSystem>();
-            if (Input.GetKeyDown(KeyCode.Return) && es.currentSelectedGameObject != null) Submit(es.currentSelectedGameObject);
+            Selectable selected = Usable(es.currentSelectedGameObject);
+            if (Input.GetKeyDown(KeyCode.Return)) Submit(selected);
+            if (selected is Scrollbar bar)
+            {
+                float step = bar.numberOfSteps > 1 ? 1f / (bar.numberOfSteps - 1) : 0.1f;
+                if (Input.GetKeyDown(KeyCode.LeftArrow)) bar.value -= step;
+                if (Input.GetKeyDown(KeyCode.RightArrow)) bar.value += step;
+            }
             foreach (string name in Host.clicks.ToList())
             {
-                GameObject target = Host.objects.FirstOrDefault(g => g.name == name && g.activeInHierarchy);
+                Selectable target = Usable(Host.objects.FirstOrDefault(g => g.name == name && g.activeInHierarchy));
                 if (target == null) continue;
-                es.SetSelectedGameObject(target);
+                es.SetSelectedGameObject(target.gameObject);
                 Submit(target);
             }
             Host.clicks.Clear();
         }
 
-        static void Submit(GameObject target)
+        /// <summary>The object's Selectable, if it is active, interactable and under no blocking CanvasGroup.</summary>
+        static Selectable Usable(GameObject target)
         {
-            if (!target.activeInHierarchy) return;
+            if (target == null || !target.activeInHierarchy) return null;
             for (Transform t = target.transform; t != null; t = t.parent)
-                if (t.GetComponent<CanvasGroup>() is CanvasGroup g && !g.interactable) return;
+                if (t.GetComponent<CanvasGroup>() is CanvasGroup g && !g.interactable) return null;
             Selectable s = target.GetComponent<Selectable>();
-            if (s == null || !s.interactable) return;
+            return s != null && s.interactable ? s : null;
+        }
+
+        static void Submit(Selectable s)
+        {
             if (s is Button b) b.onClick.Invoke();
             else if (s is Toggle tg) tg.isOn = !tg.isOn;
         }

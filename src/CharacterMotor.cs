@@ -1,0 +1,38 @@
+using UnityEngine;
+
+/// <summary>
+/// Moves a rigidbody along the ground and turns it to face the way it goes.
+/// </summary>
+[RequireComponent(typeof(Rigidbody))]
+public class CharacterMotor : MonoBehaviour {
+    /// <summary>
+    /// A sidescroller moves only in x and y; its z stays where it started.
+    /// </summary>
+    public bool sidescroller;
+    [SerializeField] private float turnSpeed = 15f;
+    private Rigidbody rb;
+    private float startZ;
+
+    private void Awake() {
+        rb = GetComponent<Rigidbody>();
+        startZ = transform.position.z;
+    }
+
+    /// <summary>
+    /// Sets the horizontal velocity to direction * speed, keeping the vertical velocity.
+    /// </summary>
+    public void MoveTo(Vector3 direction, float speed) {
+        direction.y = 0f;
+        if (sidescroller) {
+            direction.z = 0f;
+            Vector3 p = transform.position;
+            p.z = startZ;
+            transform.position = p;
+        }
+
+        rb.velocity = new Vector3(direction.x * speed, rb.velocity.y, direction.z * speed);
+        if (direction != Vector3.zero) {
+            transform.rotation = Quaternion.Slerp(transform.rotation, Quaternion.LookRotation(direction), turnSpeed * Time.deltaTime);
+        }
+    }
+}
