@@ -10,6 +10,10 @@ public class CharacterMotor : MonoBehaviour {
     /// </summary>
     public bool sidescroller;
     [SerializeField] private float turnSpeed = 15f;
+    /// <summary>
+    /// How fast the horizontal velocity reaches the wanted one, so a knock-back dies away.
+    /// </summary>
+    [SerializeField] private float acceleration = 120f;
     private Rigidbody rb;
     private float startZ;
 
@@ -19,7 +23,7 @@ public class CharacterMotor : MonoBehaviour {
     }
 
     /// <summary>
-    /// Sets the horizontal velocity to direction * speed, keeping the vertical velocity.
+    /// Brings the horizontal velocity toward direction * speed, keeping the vertical velocity.
     /// </summary>
     public void MoveTo(Vector3 direction, float speed) {
         direction.y = 0f;
@@ -30,7 +34,9 @@ public class CharacterMotor : MonoBehaviour {
             transform.position = p;
         }
 
-        rb.velocity = new Vector3(direction.x * speed, rb.velocity.y, direction.z * speed);
+        Vector3 flat = new Vector3(rb.velocity.x, 0f, rb.velocity.z);
+        flat = Vector3.MoveTowards(flat, direction * speed, acceleration * Time.deltaTime);
+        rb.velocity = new Vector3(flat.x, rb.velocity.y, flat.z);
         if (direction != Vector3.zero) {
             transform.rotation = Quaternion.Slerp(transform.rotation, Quaternion.LookRotation(direction), turnSpeed * Time.deltaTime);
         }
