@@ -7,7 +7,7 @@ namespace UnityEngine
 {
     public class Camera : Behaviour
     {
-        public float nearClipPlane = 0.3f, farClipPlane = 1000f;
+        public float nearClipPlane = 0.3f;
         public float[] layerCullDistances = new float[32];
         public static Camera main => GameObject.FindGameObjectWithTag("MainCamera")?.GetComponent<Camera>();
     }
@@ -30,8 +30,6 @@ namespace UnityEngine
     public class AudioSource : Behaviour
     {
         public AudioClip clip;
-        public float volume = 1f, pitch = 1f;
-        public bool loop;
         public bool isPlaying { get; private set; }
         public void Play() { isPlaying = true; }
         public void Stop() { isPlaying = false; }
@@ -49,14 +47,10 @@ namespace UnityEngine
     {
         public bool enabled { get; set; } = true;
         public Material sharedMaterial { get; set; }
-        public Material material { get => sharedMaterial; set => sharedMaterial = value; }
     }
     public class MeshRenderer : Renderer { }
 
-    public class Light : Behaviour
-    {
-        public float intensity = 1f;
-    }
+    public class Light : Behaviour { }
 
     public class ParticleSystem : Component
     {
@@ -69,7 +63,7 @@ namespace UnityEngine
     public class CanvasGroup : Component
     {
         public float alpha = 1f;
-        public bool interactable = true, blocksRaycasts = true;
+        public bool interactable = true;
     }
 
     public static class Gizmos
@@ -80,11 +74,9 @@ namespace UnityEngine
 
     public static class Input
     {
-        internal static readonly HashSet<KeyCode> down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
+        internal static readonly HashSet<KeyCode> down = new HashSet<KeyCode>();
         public static bool GetKey(KeyCode key) => Host.heldBefore.Contains(key);
         public static bool GetKeyDown(KeyCode key) => down.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => up.Contains(key);
-        public static bool anyKeyDown => down.Count > 0;
     }
 
     /// <summary>Numbered as the engine numbers them.</summary>

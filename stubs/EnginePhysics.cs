@@ -71,14 +71,13 @@ namespace UnityEngine
     {
         public Vector3 velocity, angularVelocity;
         public float mass = 1f;
-        public bool useGravity = true, isKinematic, freezeRotation;
+        public bool useGravity = true, isKinematic;
         public RigidbodyConstraints constraints;
         internal Vector3? moveTarget;
 
         public Vector3 position { get => transform.position; set => transform.position = value; }
         public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
         public void MovePosition(Vector3 p) { moveTarget = p; }
-        public void MoveRotation(Quaternion r) { transform.rotation = r; }
         public void AddRelativeForce(Vector3 force, ForceMode mode = ForceMode.Force) { AddForce(transform.rotation * force, mode); }
         public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
         {
@@ -97,15 +96,6 @@ namespace UnityEngine
         public Collider collider { get; internal set; }
         public Rigidbody rigidbody => collider.attachedRigidbody;
         public GameObject gameObject => collider.gameObject;
-        public Transform transform => collider.transform;
-        public Vector3 relativeVelocity { get; internal set; }
-    }
-
-    public struct RaycastHit
-    {
-        public Vector3 point { get; internal set; }
-        public float distance { get; internal set; }
-        public Collider collider { get; internal set; }
         public Transform transform => collider.transform;
     }
 
@@ -158,8 +148,8 @@ namespace UnityEngine
                         nowTouching.Add(pair);
                         if (!touching.Contains(pair))
                         {
-                            Tell(own, "OnCollisionEnter", new Collision { collider = other, relativeVelocity = rb.velocity });
-                            Tell(other, "OnCollisionEnter", new Collision { collider = own, relativeVelocity = rb.velocity });
+                            Tell(own, "OnCollisionEnter", new Collision { collider = other });
+                            Tell(other, "OnCollisionEnter", new Collision { collider = own });
                         }
                     }
             }
@@ -207,20 +197,15 @@ namespace UnityEngine
             return axis * (i % 2 == 0 ? d[i] : -d[i]);
         }
 
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity) =>
-            Raycast(origin, direction, out _, maxDistance);
-
-        /// <summary>Hits the nearest solid collider that does not contain the origin.</summary>
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity)
+        /// <summary>Hits a solid collider that does not contain the origin.</summary>
+        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity)
         {
-            hitInfo = default;
             Vector3 dir = direction.normalized;
-            float best = maxDistance;
             foreach (Collider c in All().Where(c => !c.isTrigger))
             {
                 Bounds b = c.bounds;
                 if (b.Contains(origin)) continue;
-                float tmin = 0f, tmax = best;
+                float tmin = 0f, tmax = maxDistance;
                 float[] o = { origin.x, origin.y, origin.z }, v = { dir.x, dir.y, dir.z }, lo = { b.min.x, b.min.y, b.min.z }, hi = { b.max.x, b.max.y, b.max.z };
                 for (int i = 0; i < 3 && tmin <= tmax; i++)
                 {
@@ -229,13 +214,9 @@ namespace UnityEngine
                     tmin = Math.Max(tmin, Math.Min(t1, t2));
                     tmax = Math.Min(tmax, Math.Max(t1, t2));
                 }
-                if (tmin <= tmax && tmin <= best)
-                {
-                    best = tmin;
-                    hitInfo = new RaycastHit { point = origin + dir * tmin, distance = tmin, collider = c };
-                }
+                if (tmin <= tmax) return true;
             }
-            return hitInfo.collider != null;
+            return false;
         }
     }
 }
