@@ -35,6 +35,7 @@ public class GameplayTests : Play
         var rb = Rb(Player);
         Hold(0.5f, W);
         Assert.InRange(Pos.z, 3.5f, 4.5f);
+        Assert.InRange(Camera.main.transform.position.z, -6, Pos.z - 7);
         Press(Jump, 0.5f);
         Assert.True(Pos.y > 3);
         Press(Jump);

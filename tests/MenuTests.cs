@@ -271,6 +271,20 @@ public class MenuTests : Play
     }
 
     [Fact]
+    public void MenuIgnoresClicksDuringTransition()
+    {
+        Host.Run(9);
+        Host.Click("TitleOptionsButton");
+        Host.Step();
+        Host.Click("SoundButton");
+        Host.Step();
+        Assert.Equal("Options", Text("optionsTitle"));
+        Host.Run(0.2f);
+        Click("SoundButton");
+        Assert.Equal("Sound", Text("optionsTitle"));
+    }
+
+    [Fact]
     public void StoryPassesOnce()
     {
         Host.Run(9);
