@@ -107,14 +107,14 @@ namespace UnityEngine
 
         internal static void Reset() { touching.Clear(); triggering.Clear(); }
 
-        static IEnumerable<Collider> All() =>
+        static List<Collider> All() =>
             Host.objects.ToList().SelectMany(g => g.components.OfType<Collider>()).Where(c => c.Live).ToList();
 
         /// <summary>One fixed step: move bodies, push them out of solid colliders, then send trigger messages.</summary>
         internal static void Simulate()
         {
             float dt = Time.fixedDeltaTime;
-            List<Collider> all = All().ToList();
+            List<Collider> all = All();
             var nowTouching = new HashSet<(Collider, Collider)>();
             foreach (Rigidbody rb in Host.objects.ToList().SelectMany(g => g.components.OfType<Rigidbody>()).ToList())
             {
@@ -156,7 +156,7 @@ namespace UnityEngine
             touching = nowTouching;
 
             var nowTriggering = new HashSet<(Collider, Collider)>();
-            all = All().ToList();
+            all = All();
             foreach (Collider trig in all.Where(c => c.isTrigger))
                 foreach (Collider other in all)
                 {
