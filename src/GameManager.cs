@@ -80,6 +80,8 @@ public class GameManager : MonoBehaviour
 	public int currentCrystals;
 	[SerializeField]
 	private AudioClip crystalJingle;
+	private int jinglesPlaying;
+	private float musicVolumeBeforeJingles;
 
 
 
@@ -459,10 +461,12 @@ public class GameManager : MonoBehaviour
 
     public void PlayJingle(AudioClip clipToPlay)
     {
-		// Music is lowered to 30% for the length of the jingle and then restored to the volume
-		// read here.
-		float originalVol = SoundManager.GetVolumeMusic();
-		SoundManager.SetVolumeMusic(SoundManager.GetVolumeMusic() * 0.3f);
+		// Music is lowered to 30% while jingles play and, when the last one ends, restored to the
+		// volume it had before the first.
+		if (jinglesPlaying++ == 0)
+			musicVolumeBeforeJingles = SoundManager.GetVolumeMusic();
+		float originalVol = musicVolumeBeforeJingles;
+		SoundManager.SetVolumeMusic(originalVol * 0.3f);
 		// The jingle is played at the already lowered music volume.
 		SoundManager.PlaySFX(clipToPlay, true, 0, SoundManager.GetVolumeMusic() * 1, 1, transform.position, null, SoundDuckingSetting.DoNotDuck, 0, 1);
 		float jingleLength = clipToPlay.length;
@@ -472,7 +476,8 @@ public class GameManager : MonoBehaviour
 	private IEnumerator JingleSequence(float waitTime, float originalVolume)
     {
 		yield return new WaitForSeconds(waitTime);
-		SoundManager.SetVolumeMusic(originalVolume);
+		if (--jinglesPlaying == 0)
+			SoundManager.SetVolumeMusic(originalVolume);
 	}
 
 	private IEnumerator TitleSequence()

@@ -44,7 +44,6 @@ public class PlayerMove : MonoBehaviour {
             return;
         }
 
-        rb.useGravity = true;
         flyingLeft -= Time.deltaTime;
         if (groundPounding) {
             rb.velocity = Vector3.down * poundSpeed;

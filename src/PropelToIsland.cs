@@ -55,6 +55,7 @@ public class PropelToIsland : MonoBehaviour {
         playerRB.AddForce(dir * fireForce, ForceMode.Impulse);
         yield return new WaitForSeconds(10f);
         Camera.main.nearClipPlane = originalClip;
+        playerRB.useGravity = true;
         pl.disableControl = false;
     }
 }

@@ -34,6 +34,6 @@ public class Showcase_HDScreenshots : MonoBehaviour {
 	
 	public static string ScreenShotName()
 	{
-        return string.Format("/screenshots/Screen_{0}.png", DateTime.Now.ToString("MM-dd-yyyy_HH-mm-ss"));
+        return Application.dataPath + string.Format("/../screenshots/Screen_{0}.png", DateTime.Now.ToString("MM-dd-yyyy_HH-mm-ss"));
 	}
 }

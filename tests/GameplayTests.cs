@@ -270,6 +270,8 @@ public class GameplayTests : Play
         Assert.True(Player.disableControl && Pos.x < -150);
         Host.Run(0.6f);
         Assert.False(Player.disableControl);
+        Host.Run(0.5f);
+        Assert.True(Rb(Player).velocity.y < -3); // gravity is back: the player falls
         Assert.Empty(Host.Errors);
     }
 

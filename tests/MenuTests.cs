@@ -172,12 +172,14 @@ public class MenuTests : Play
         Host.Run(0.1f);
         Assert.Equal(("7", "2", "1"), (Text("coinsCounter"), Text("platinumCoinsCounter"), Text("crystalsCounter")));
         Assert.Equal(("CrystalJingle", 0.3f), (SoundManager.LastSFX.name, SoundManager.GetVolumeMusic()));
+        Game.PlayJingle(Game.failedJingle); // overlaps the crystal jingle
         GameObject[] letters = Field<GameObject[]>(UI, "collectedTextLetters");
         Assert.True(letters[0].activeSelf && !letters[8].activeSelf);
         Host.Run(1);
         Assert.True(letters[8].activeSelf);
-        Assert.Equal(1f, SoundManager.GetVolumeMusic());
+        Assert.Equal(0.3f, SoundManager.GetVolumeMusic());
         Host.Run(2);
+        Assert.Equal(1f, SoundManager.GetVolumeMusic());
         Assert.DoesNotContain(letters, l => l.activeSelf);
         Assert.Empty(Host.Errors);
     }
