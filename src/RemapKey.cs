@@ -258,7 +258,7 @@ public class RemapKey : MonoBehaviour
 		// An exact JoystickButton flag means a button was hit; anything else comes from the analog
 		// axis scan allowed by m_allowAnalogButton.
 		if(result.scanFlags == ScanFlags.JoystickButton) {
-			if(!IsJoytickButtonValid(result.key)) {
+			if(!IsJoystickButtonValid(result.key)) {
 				return false;
 			}
 			
@@ -329,7 +329,7 @@ public class RemapKey : MonoBehaviour
 	/// </summary>
 	/// <param name="key"></param>
 	/// <returns></returns>
-	private bool IsJoytickButtonValid(KeyCode key) 
+	private bool IsJoystickButtonValid(KeyCode key) 
 	{
 		bool isValid = true;
 

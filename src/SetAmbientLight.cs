@@ -23,7 +23,7 @@ public class SetAmbientLight : MonoBehaviour {
             }
 
             // Starts from the current intensity, so an interrupted fade carries on without a jump.
-            LeanTween.value(gameObject, UpdateAI, RenderSettings.ambientIntensity, ambientIntensity, transitionTime)
+            LeanTween.value(gameObject, UpdateAmbientIntensity, RenderSettings.ambientIntensity, ambientIntensity, transitionTime)
                      .setEase(LeanTweenType.easeInQuad);
         }
     }
@@ -34,11 +34,11 @@ public class SetAmbientLight : MonoBehaviour {
                 LeanTween.cancel(gameObject);
             }
 
-            LeanTween.value(gameObject, UpdateAI, RenderSettings.ambientIntensity, 1f, transitionTime).setEase(LeanTweenType.easeInQuad);
+            LeanTween.value(gameObject, UpdateAmbientIntensity, RenderSettings.ambientIntensity, 1f, transitionTime).setEase(LeanTweenType.easeInQuad);
         }
     }
 
-    private void UpdateAI(float newAI) {
-        RenderSettings.ambientIntensity = newAI;
+    private void UpdateAmbientIntensity(float newIntensity) {
+        RenderSettings.ambientIntensity = newIntensity;
     }
 }

@@ -405,9 +405,9 @@ public class UIManager : MonoBehaviour
 
     public void HideDialogChoices()
     {
-        StartCoroutine(AnimateHideDialogCHoices());
+        StartCoroutine(AnimateHideDialogChoices());
     }
-    IEnumerator AnimateHideDialogCHoices()
+    IEnumerator AnimateHideDialogChoices()
     {
         LeanTween.scale(dialogYes, Vector3.zero, 0.2f).setEase(LeanTweenType.easeInOutQuad);
         LeanTween.scale(dialogNo, Vector3.zero, 0.2f).setEase(LeanTweenType.easeInOutQuad);
