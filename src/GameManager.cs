@@ -206,7 +206,6 @@ public class GameManager : MonoBehaviour
     {
 			canPause = false;
 			showingTitle = true;
-			canPause = false;
 
 			StartCoroutine(TitleSequence());
         }
@@ -465,12 +464,11 @@ public class GameManager : MonoBehaviour
 		// volume it had before the first.
 		if (jinglesPlaying++ == 0)
 			musicVolumeBeforeJingles = SoundManager.GetVolumeMusic();
-		float originalVol = musicVolumeBeforeJingles;
-		SoundManager.SetVolumeMusic(originalVol * 0.3f);
+		SoundManager.SetVolumeMusic(musicVolumeBeforeJingles * 0.3f);
 		// The jingle is played at the already lowered music volume.
 		SoundManager.PlaySFX(clipToPlay, true, 0, SoundManager.GetVolumeMusic() * 1, 1, transform.position, null, SoundDuckingSetting.DoNotDuck, 0, 1);
 		float jingleLength = clipToPlay.length;
-		StartCoroutine(JingleSequence(jingleLength, originalVol));
+		StartCoroutine(JingleSequence(jingleLength, musicVolumeBeforeJingles));
 	}
 
 	private IEnumerator JingleSequence(float waitTime, float originalVolume)

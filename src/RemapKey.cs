@@ -42,7 +42,7 @@ public class RemapKey : MonoBehaviour
 	private float m_timeout = 5.0f;
 
 	[SerializeField]
-	private RemapKey.RebindType m_rebindType;
+	private RebindType m_rebindType;
 
 	private AxisConfiguration m_axisConfig;
 	

@@ -64,7 +64,7 @@ public class TitlePlayerController : MonoBehaviour {
             forward = true;
         }
 
-        currentWp = forward ? currentWp += 1 : currentWp -= 1;
+        currentWp += forward ? 1 : -1;
     }
 #region ComplementaryCode
     private void OnDrawGizmos() {

@@ -283,7 +283,7 @@ public class UIManager : MonoBehaviour
     /// </summary>
     IEnumerator AnimateCrystalsCollectedText()
     {
-        Vector3 letterScale = new Vector3(1f, 1f, 1f);
+        Vector3 letterScale = Vector3.one;
         Vector3 preScale = new Vector3(10f, 10f, 10f);
         Vector3 pulseScale = new Vector3(1.2f, 1.2f, 1.2f);
         for (int i = 0; i < collectedTextLetters.Length; i++)
